@@ -1,0 +1,113 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+
+namespace CalraTo
+{
+
+    [Serializable()]
+    public class AppStorage : System.Collections.Hashtable
+    {
+        /// <summary>
+        /// File name comes from the entry assembly's name, so each host executable keeps its own
+        /// settings file; this throws if there is no entry assembly.
+        /// </summary>
+        private string settingsFileName = Assembly.GetEntryAssembly().GetName().Name + "-3.store";
+
+        public AppStorage() 
+        {
+            LoadData();
+        }
+
+        /// <summary>
+        /// Needed for BinaryFormatter to rebuild this Hashtable subclass; it deliberately skips
+        /// LoadData so deserializing never rereads the file.
+        /// </summary>
+        protected AppStorage(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
+        }
+
+        private void LoadData()
+        {
+            Trace.TraceInformation(settingsFileName);
+            IsolatedStorageFile isoStore = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Assembly, null, null);
+            // No stored file means nothing to load; existing entries are kept as they are.
+            if (isoStore.GetFileNames(settingsFileName).Length == 0)
+            {
+                return;
+            }
+            Stream isoStream = new IsolatedStorageFileStream(settingsFileName, FileMode.OpenOrCreate, isoStore);
+
+            // Reads a non-public field by reflection only to log the physical path; it throws if
+            // that field is absent.
+            var field = isoStream.GetType().GetField("m_FullPath", BindingFlags.NonPublic | BindingFlags.Instance);
+            string value = field.GetValue(isoStream).ToString();
+            Trace.TraceInformation("Path for storage:"  + value);
+            
+            if (isoStream != null)
+            {
+                if (isoStream.Length > 0)
+                {
+                    try
+                    {
+                        IFormatter formatter = new BinaryFormatter();
+                        Hashtable obj = (Hashtable)formatter.Deserialize(isoStream);
+                        IDictionaryEnumerator mm = obj.GetEnumerator();
+                        while (mm.MoveNext())
+                        {
+                            // Loaded values overwrite matching keys but keys missing from the file
+                            // stay, so ReLoad merges rather than replaces.
+                            this[mm.Key] = mm.Value;
+                        }
+                    }
+                    finally
+                    {
+                        isoStream.Close();
+                    }
+                }
+                else
+                {
+                    isoStream.Close();
+                }
+            }
+        }
+
+        public void ReLoad()
+        {
+            this.LoadData();
+        }
+
+        public void Save()
+        {
+            IsolatedStorageFile isoStore = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Assembly, null, null);
+            try
+            {
+                // FileMode.Create truncates the old file before writing, so a failed serialize can
+                // leave it empty or partial.
+                Stream isoStream = new IsolatedStorageFileStream(settingsFileName, FileMode.Create, isoStore);
+                if (isoStream != null)
+                {
+                    try
+                    {
+                        IFormatter formatter = new BinaryFormatter();
+                        formatter.Serialize(isoStream, this);
+
+                    }
+                    finally
+                    {
+                        isoStream.Close();
+                    }
+                }
+            }
+            catch (IOException ex)
+            {
+                Trace.TraceInformation("[AppStorage] Could not save " + ex.Message);
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace IxmeFen
+{
+    /// <summary>
+    /// Data received.
+    /// </summary>
+    public delegate void onStreamDataEventHandler( object sender, DataReceivedEventArgs e );
+}
