@@ -329,22 +329,22 @@ namespace IxmeFen {
 			// The transport is chosen by the protocol reported after connecting, so commands
 			// cannot be read before then.
 			switch (_deviceConnection.DeviceTransportProtocol) {
-				case (int)DeviceTransportProtocol.Connector: {
+				case TransportProtocol.TORDEFEN1: {
 						_deviceTransport = new TordefenTransport1();
 					}
 					break;
 
-				case (int)DeviceTransportProtocol.Version2: {
+				case TransportProtocol.TORDEFEN2: {
 						_deviceTransport = new TordefenTransport2();
 					}
 					break;
 
-				case (int)DeviceTransportProtocol.DiveCAN: {
+				case TransportProtocol.DIVECAN: {
 						_deviceTransport = new DiveCANTransport();
 					}
 					break;
 
-				case (int)DeviceTransportProtocol.Fake: {
+				case TransportProtocol.FAKE: {
 						_deviceTransport = FakeConnection.getFakeTransport();
 					}
 					break;
