@@ -253,6 +253,12 @@ namespace IxmeFen {
                 Environment.Exit(0);
             }
 
+            // The message window ties the message loop to this thread before a connection thread
+            // can end it, so Application.Exit is not lost when it comes before Application.Run.
+            if (Wnd == null) {
+                Wnd = new MessageWnd();
+            }
+
             _deviceConnection.LinkStatusInfo += deviceConnection_ConnectionInfo;
             _deviceConnection.LinkStatusError += deviceConnection_ConnectionError;
             _deviceConnection.TransferProgress += deviceConnection_TransferProgress;
