@@ -43,10 +43,10 @@ namespace CalraTo
             }
             Stream isoStream = new IsolatedStorageFileStream(settingsFileName, FileMode.OpenOrCreate, isoStore);
 
-            // Reads a non-public field by reflection only to log the physical path; it throws if
-            // that field is absent.
+            // Reads a non-public field by reflection only to log the physical path; where that
+            // field is absent (Mono), the stream's name is logged instead.
             var field = isoStream.GetType().GetField("m_FullPath", BindingFlags.NonPublic | BindingFlags.Instance);
-            string value = field.GetValue(isoStream).ToString();
+            string value = field != null ? field.GetValue(isoStream).ToString() : ((FileStream)isoStream).Name;
             Trace.TraceInformation("Path for storage:"  + value);
             
             if (isoStream != null)
