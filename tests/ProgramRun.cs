@@ -6,12 +6,14 @@ using System.IO;
 namespace IxmeFen.Tests {
 	/// <summary>
 	/// Starts the built program as a user does, under Mono, with a command line on its standard input.
+	/// The stand-in dive computer is out of range unless the environment given names it.
 	/// </summary>
 	static class ProgramRun {
 		public static string Start(string arguments, string input = "", IDictionary<string, string> environment = null) {
 			var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IxmeFen.exe") + "\" " + arguments) {
 				UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true
 			};
+			start.EnvironmentVariables["DIVE_COMPUTER_STANDIN"] = "";
 			if (environment != null) {
 				foreach (var setting in environment) {
 					start.EnvironmentVariables[setting.Key] = setting.Value;

@@ -1,10 +1,13 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using IxmeFen.SelviNor.@event;
 
 namespace IxmeFen.SelviNor.connection {
 	/// <summary>
-	/// What every device connection shares: its events, their dispatchers and the protocol it reports.
+	/// What every device connection shares: its events, their dispatchers, the protocol it reports
+	/// and reading a device stream on a thread of its own.
 	/// </summary>
 	public abstract class DeviceConnection : IDeviceConnection {
 		/// <summary>
@@ -61,6 +64,29 @@ namespace IxmeFen.SelviNor.connection {
 		public abstract void Send(byte[] data);
 
 		public abstract void UnPair(string deviceid);
+
+		/// <summary>
+		/// Reads the stream on a thread of its own, raising DataReceived for each chunk, and
+		/// disconnects when the stream ends
+		/// </summary>
+		/// <param name="stream">Device stream</param>
+		protected void startReading(Stream stream) {
+			new Thread(() => {
+				byte[] buffer = new byte[4096];
+				try {
+					int length;
+					while ((length = stream.Read(buffer, 0, buffer.Length)) > 0) {
+						byte[] data = new byte[length];
+						Array.Copy(buffer, data, length);
+						OnDataReceived(new DataReceivedEventArgs(data));
+					}
+				}
+				catch (Exception ex) {
+					Trace.TraceInformation("[DeviceConnection] Read ended: {0}", ex.Message);
+				}
+				Disconnect();
+			}) { IsBackground = true }.Start();
+		}
 
 		/// <summary>
 		/// Dispatch DeviceConnected event

@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Xunit;
+
+namespace IxmeFen.Tests {
+	/// <summary>
+	/// Classic Bluetooth on the stand-in dive computer.
+	/// </summary>
+	public class BluetoothConnectionTests : IDisposable {
+		const string ADDRESS = "0080E1F00001";
+
+		readonly string _folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+
+		readonly byte[] _log = new byte[131200];
+
+		readonly Dictionary<string, string> _environment;
+
+		public BluetoothConnectionTests() {
+			Directory.CreateDirectory(_folder);
+			new Random().NextBytes(_log);
+			File.WriteAllBytes(Path.Combine(_folder, "device.bin"), _log);
+			_environment = new Dictionary<string, string> {
+				{ "DIVE_COMPUTER_STANDIN", ADDRESS + ",Tordefen DC," + Path.Combine(_folder, "device.bin") },
+				{ "XDG_CONFIG_HOME", _folder }
+			};
+		}
+
+		public void Dispose() {
+			Directory.Delete(_folder, true);
+		}
+
+		string receiveLog(string arguments, string file) {
+			return ProgramRun.Start(arguments, "receivelog " + Path.Combine(_folder, file), _environment);
+		}
+
+		[Fact]
+		public void ReceiveLogOverBluetooth() {
+			string output = receiveLog("-p bluetooth -d " + ADDRESS, "log.bin");
+
+			Assert.Contains("[Info #120] Connected to [Tordefen DC]\n[Info #105] Tordefen connection to dive computer.", output);
+			Assert.Equal(_log, File.ReadAllBytes(Path.Combine(_folder, "log.bin")));
+		}
+
+		[Fact]
+		public void PreviousDiveComputerIsKept() {
+			receiveLog("-p bluetooth -d " + ADDRESS, "first.bin");
+
+			string output = receiveLog("-p bluetooth", "second.bin");
+
+			Assert.Contains("[Info #125] Connecting to previous dive computer.\n[Info #120] Connected to [Tordefen DC]", output);
+			Assert.Equal(_log, File.ReadAllBytes(Path.Combine(_folder, "second.bin")));
+		}
+
+		[Fact]
+		public void NoRadioIsReported() {
+			_environment.Remove("DIVE_COMPUTER_STANDIN");
+
+			Assert.Contains("[Error #151] Bluetooth radio not available.\n[INFO #99] Dive Computer Disconnected", receiveLog("-p bluetooth -d " + ADDRESS, "log.bin"));
+		}
+
+		[Fact]
+		public void WrongAddressFailsToConnect() {
+			Assert.Contains("[Error #160] Connect to dive computer failed.\n[INFO #99] Dive Computer Disconnected", receiveLog("-p bluetooth -d 0080E1F00002", "log.bin"));
+		}
+
+		[Fact]
+		public void UnPairRemovesTheDevice() {
+			string trace = Path.Combine(_folder, "trace.txt");
+
+			ProgramRun.Start("-p bluetooth -u -d " + ADDRESS + " -l " + trace, "", _environment);
+
+			Assert.Contains("Remove device " + ADDRESS + ": True", File.ReadAllText(trace));
+		}
+	}
+}
