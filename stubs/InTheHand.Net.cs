@@ -1,6 +1,6 @@
 // Stand-in for 32feet.NET (InTheHand.Net), which no registry here serves: only the members that the
-// program calls. Its radio reaches the stand-in dive computer (DiveComputer.cs); with none in range
-// there is no radio.
+// program calls. Its radio and IrDA adapter reach the stand-in dive computer (DiveComputer.cs); with
+// none in range there is no radio and no adapter.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -35,6 +35,31 @@ namespace InTheHand.Net {
 		public override string ToString() {
 			return _address.ToString("X12");
 		}
+	}
+
+	/// <summary>
+	/// An IrDA device address, 32 bits.
+	/// </summary>
+	public class IrDAAddress {
+		public IrDAAddress(int address) {
+			Address = address;
+		}
+
+		internal int Address { get; private set; }
+	}
+
+	/// <summary>
+	/// A service of an IrDA device.
+	/// </summary>
+	public class IrDAEndPoint {
+		public IrDAEndPoint(IrDAAddress irdaDeviceAddress, string serviceName) {
+			Address = irdaDeviceAddress;
+			ServiceName = serviceName;
+		}
+
+		public IrDAAddress Address { get; private set; }
+
+		public string ServiceName { get; private set; }
 	}
 }
 
@@ -178,6 +203,56 @@ namespace InTheHand.Net.Sockets {
 			if (_stream != null) {
 				_stream.Close();
 				_stream = null;
+			}
+		}
+	}
+
+	/// <summary>
+	/// An IrDA device in range.
+	/// </summary>
+	public class IrDADeviceInfo {
+		internal IrDADeviceInfo(IrDAAddress address, string name) {
+			DeviceAddress = address;
+			DeviceName = name;
+		}
+
+		public IrDAAddress DeviceAddress { get; private set; }
+
+		public string DeviceName { get; private set; }
+	}
+
+	/// <summary>
+	/// An IrDA client. The stand-in dive computer's IrDA address is the low 32 bits of its
+	/// Bluetooth address, and it offers the IrCOMM service.
+	/// </summary>
+	public class IrDAClient {
+		Stream _stream;
+
+		/// <exception cref="SocketException">No IrDA adapter</exception>
+		public IrDAClient() {
+			if (DiveComputer.InRange == null) {
+				throw new SocketException((int)SocketError.AddressFamilyNotSupported);
+			}
+		}
+
+		public IrDADeviceInfo[] DiscoverDevices(int maxDevices) {
+			return new[] { new IrDADeviceInfo(new IrDAAddress((int)DiveComputer.InRange.Address), DiveComputer.InRange.Name) };
+		}
+
+		public void Connect(IrDAEndPoint remoteEP) {
+			if (remoteEP.Address.Address != (int)DiveComputer.InRange.Address || remoteEP.ServiceName != "IrDA:IrCOMM") {
+				throw new SocketException((int)SocketError.TimedOut);
+			}
+			_stream = new DeviceStream(DiveComputer.InRange.Answer);
+		}
+
+		public Stream GetStream() {
+			return _stream;
+		}
+
+		public void Close() {
+			if (_stream != null) {
+				_stream.Close();
 			}
 		}
 	}

@@ -5,9 +5,9 @@ using Xunit;
 
 namespace IxmeFen.Tests {
 	/// <summary>
-	/// Classic Bluetooth on the stand-in dive computer.
+	/// The connections to the stand-in dive computer.
 	/// </summary>
-	public class BluetoothConnectionTests : IDisposable {
+	public class StandInDiveComputerTests : IDisposable {
 		const string ADDRESS = "0080E1F00001";
 
 		readonly string _folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
@@ -16,7 +16,7 @@ namespace IxmeFen.Tests {
 
 		readonly Dictionary<string, string> _environment;
 
-		public BluetoothConnectionTests() {
+		public StandInDiveComputerTests() {
 			Directory.CreateDirectory(_folder);
 			new Random().NextBytes(_log);
 			File.WriteAllBytes(Path.Combine(_folder, "device.bin"), _log);
@@ -71,6 +71,21 @@ namespace IxmeFen.Tests {
 			ProgramRun.Start("-p bluetooth -u -d " + ADDRESS + " -l " + trace, "", _environment);
 
 			Assert.Contains("Remove device " + ADDRESS + ": True", File.ReadAllText(trace));
+		}
+
+		[Fact]
+		public void ReceiveLogOverIrda() {
+			string output = receiveLog("-p irda", "log.bin");
+
+			Assert.Contains("[Info #120] Connected to [Tordefen DC]\n[Info #105] Tordefen connection to dive computer.", output);
+			Assert.Equal(_log, File.ReadAllBytes(Path.Combine(_folder, "log.bin")));
+		}
+
+		[Fact]
+		public void NoIrdaAdapterIsReported() {
+			_environment.Remove("DIVE_COMPUTER_STANDIN");
+
+			Assert.Contains("[Error #150] IrDA adapter not available.\n[INFO #99] Dive Computer Disconnected", receiveLog("-p irda", "log.bin"));
 		}
 	}
 }
