@@ -22,6 +22,13 @@ namespace StandIn {
 		/// </summary>
 		public static readonly DiveComputer InRange = fromSetting(Environment.GetEnvironmentVariable("DIVE_COMPUTER_STANDIN"));
 
+		/// <summary>
+		/// Its Bluetooth LE GATT service, and the characteristic that carries DiveCAN
+		/// </summary>
+		public static readonly Guid GATT_SERVICE = new Guid("fe25c237-0ece-443c-b0aa-e02033e7029d");
+
+		public static readonly Guid GATT_CHARACTERISTIC = new Guid("27b7570b-359e-45a3-91bb-cf7e70049bd2");
+
 		public ulong Address { get; private set; }
 
 		public string Name { get; private set; }

@@ -26,6 +26,11 @@ namespace IxmeFen.Tests {
 			};
 		}
 
+		/// <summary>
+		/// The Windows registry stand-in that the README's bluetooth_le start names
+		/// </summary>
+		static readonly string REGISTRY = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/registry"));
+
 		public void Dispose() {
 			Directory.Delete(_folder, true);
 		}
@@ -86,6 +91,15 @@ namespace IxmeFen.Tests {
 			_environment.Remove("DIVE_COMPUTER_STANDIN");
 
 			Assert.Contains("[Error #150] IrDA adapter not available.\n[INFO #99] Dive Computer Disconnected", receiveLog("-p irda", "log.bin"));
+		}
+
+		[Fact]
+		public void BluetoothLeFallsBackToClassic() {
+			_environment["MONO_REGISTRY_PATH"] = REGISTRY;
+
+			string output = receiveLog("-p bluetooth_le -d 0080E1F00002", "log.bin");
+
+			Assert.Contains("[Info #100] Connecting to dive computer...\n[Info #100] Connecting to dive computer...\n[Error #160] Connect to dive computer failed.\n[INFO #99]", output);
 		}
 	}
 }
