@@ -55,8 +55,16 @@ namespace Windows.Devices.Enumeration {
 	/// </summary>
 	public class DeviceInformation {
 		internal DeviceInformation() {
-			Id = "BluetoothLE#BluetoothLE" + DiveComputer.InRange.Address.ToString("X12");
+			Id = "BTHLEDevice#{" + DiveComputer.GATT_SERVICE + "}_" + DiveComputer.InRange.Address.ToString("x12");
 			Name = DiveComputer.InRange.Name;
+		}
+
+		/// <summary>
+		/// The paired devices that the selector names: the stand-in dive computer's GATT service.
+		/// </summary>
+		public static Task<IReadOnlyList<DeviceInformation>> FindAllAsync(string aqsFilter) {
+			return Task.Run(() => (IReadOnlyList<DeviceInformation>)(DiveComputer.InRange != null && aqsFilter == GattDeviceService.GetDeviceSelectorFromUuid(DiveComputer.GATT_SERVICE)
+				? new[] { new DeviceInformation() } : new DeviceInformation[0]));
 		}
 
 		public string Id { get; private set; }
@@ -109,6 +117,15 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile {
 	/// A GATT service of the device.
 	/// </summary>
 	public class GattDeviceService {
+		public static string GetDeviceSelectorFromUuid(Guid serviceUuid) {
+			return "System.DeviceInterface.Bluetooth.ServiceGuid:=\"{" + serviceUuid + "}\"";
+		}
+
+		/// <returns>The service, or null where no device interface has the id</returns>
+		public static Task<GattDeviceService> FromIdAsync(string deviceId) {
+			return Task.Run(() => DiveComputer.InRange != null && deviceId == new DeviceInformation().Id ? new GattDeviceService() : null);
+		}
+
 		public IReadOnlyList<GattCharacteristic> GetCharacteristics(Guid characteristicUuid) {
 			return characteristicUuid == DiveComputer.GATT_CHARACTERISTIC ? new[] { new GattCharacteristic() } : new GattCharacteristic[0];
 		}

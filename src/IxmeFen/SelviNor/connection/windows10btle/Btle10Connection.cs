@@ -42,13 +42,6 @@ namespace IxmeFen.SelviNor.connection.windows10btle {
 		}
 
 		/// <summary>
-		/// Ends the link.
-		/// </summary>
-		public override void Disconnect() {
-			OnDeviceDisconnected(EventArgs.Empty);
-		}
-
-		/// <summary>
 		/// Writes to the DiveCAN characteristic.
 		/// </summary>
 		/// <param name="data">Bytes to send</param>
