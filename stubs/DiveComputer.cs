@@ -3,13 +3,15 @@
 // LOGFILE: the log it holds); unset, there is no radio or adapter.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Text;
 using System.Threading;
 
 namespace StandIn {
 	/// <summary>
-	/// A dive computer that answers the Tordefen protocols as the device does.
+	/// A dive computer that answers the Tordefen protocols, and UDS over Bluetooth LE, as the device does.
 	/// </summary>
 	public class DiveComputer {
 		/// <summary>
@@ -40,6 +42,11 @@ namespace StandIn {
 		byte[] _sizeBytes = new byte[8];
 
 		int _received;
+
+		/// <summary>
+		/// Data identifiers and their data, kept while it runs
+		/// </summary>
+		Dictionary<int, byte[]> _identifiers = new Dictionary<int, byte[]>();
 
 		static DiveComputer fromSetting(string setting) {
 			if (string.IsNullOrEmpty(setting)) {
@@ -94,6 +101,31 @@ namespace StandIn {
 					_upload = Upload.None;
 					return Encoding.ASCII.GetBytes((_received == size ? "OK" : "NO") + "OK");
 			}
+		}
+
+		/// <summary>
+		/// Answers a UDS request: ReadDataByIdentifier (0x22) of an identifier written before,
+		/// WriteDataByIdentifier (0x2E); negative (0x7F, service, code) for another service (0x11), a
+		/// request of the wrong length (0x13) or an unknown identifier (0x31).
+		/// </summary>
+		public byte[] AnswerUds(byte[] request) {
+			byte service = request[0];
+			if (service != 0x22 && service != 0x2E) {
+				return new byte[] { 0x7F, service, 0x11 };
+			}
+			if (request.Length < 3 || service == 0x22 && request.Length > 3) {
+				return new byte[] { 0x7F, service, 0x13 };
+			}
+			int identifier = request[1] << 8 | request[2];
+			if (service == 0x2E) {
+				_identifiers[identifier] = request.Skip(3).ToArray();
+				return new byte[] { 0x6E, request[1], request[2] };
+			}
+			byte[] data;
+			if (!_identifiers.TryGetValue(identifier, out data)) {
+				return new byte[] { 0x7F, service, 0x31 };
+			}
+			return new byte[] { 0x62, request[1], request[2] }.Concat(data).ToArray();
 		}
 	}
 

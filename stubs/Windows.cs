@@ -10,6 +10,7 @@ using StandIn;
 using Windows.Devices.Bluetooth.GenericAttributeProfile;
 using Windows.Devices.Enumeration;
 using Windows.Foundation;
+using Windows.Security.Cryptography;
 using Windows.Storage.Streams;
 
 namespace Windows.Foundation {
@@ -144,8 +145,19 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile {
 			return Task.FromResult(GattCommunicationStatus.Success);
 		}
 
+		/// <summary>
+		/// Hands a UDS request to the device; its answer is notified later, on the thread pool.
+		/// </summary>
 		public Task<GattCommunicationStatus> WriteValueAsync(IBuffer value) {
-			return Task.Run(() => GattCommunicationStatus.Success);
+			byte[] request;
+			CryptographicBuffer.CopyToByteArray(value, out request);
+			return Task.Run(() => {
+				var answer = new GattValueChangedEventArgs { CharacteristicValue = CryptographicBuffer.CreateFromByteArray(DiveComputer.InRange.AnswerUds(request)) };
+				if (_notify && ValueChanged != null) {
+					ValueChanged(this, answer);
+				}
+				return GattCommunicationStatus.Success;
+			});
 		}
 	}
 

@@ -10,16 +10,7 @@ namespace IxmeFen.Tests {
 	/// </summary>
 	static class ProgramRun {
 		public static string Start(string arguments, string input = "", IDictionary<string, string> environment = null) {
-			var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IxmeFen.exe") + "\" " + arguments) {
-				UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true
-			};
-			start.EnvironmentVariables["DIVE_COMPUTER_STANDIN"] = "";
-			if (environment != null) {
-				foreach (var setting in environment) {
-					start.EnvironmentVariables[setting.Key] = setting.Value;
-				}
-			}
-			using (Process process = Process.Start(start)) {
+			using (Process process = Begin(arguments, environment)) {
 				var output = process.StandardOutput.ReadToEndAsync();
 				try {
 					process.StandardInput.WriteLine(input);
@@ -34,6 +25,22 @@ namespace IxmeFen.Tests {
 				}
 				return output.Result;
 			}
+		}
+
+		/// <summary>
+		/// Starts the program, for a test that types at it.
+		/// </summary>
+		public static Process Begin(string arguments, IDictionary<string, string> environment = null) {
+			var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IxmeFen.exe") + "\" " + arguments) {
+				UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true
+			};
+			start.EnvironmentVariables["DIVE_COMPUTER_STANDIN"] = "";
+			if (environment != null) {
+				foreach (var setting in environment) {
+					start.EnvironmentVariables[setting.Key] = setting.Value;
+				}
+			}
+			return Process.Start(start);
 		}
 	}
 }

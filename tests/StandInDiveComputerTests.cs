@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace IxmeFen.Tests {
@@ -100,6 +102,47 @@ namespace IxmeFen.Tests {
 			string output = receiveLog("-p bluetooth_le -d 0080E1F00002", "log.bin");
 
 			Assert.Contains("[Info #100] Connecting to dive computer...\n[Info #100] Connecting to dive computer...\n[Error #160] Connect to dive computer failed.\n[INFO #99]", output);
+		}
+
+		[Fact]
+		public void BluetoothLeOnWindows81Connects() {
+			string registry = Path.Combine(_folder, "registry");
+			string values = "LocalMachine/software/microsoft/windows nt/currentversion/values.xml";
+			Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(registry, values)));
+			File.WriteAllText(Path.Combine(registry, values), File.ReadAllText(Path.Combine(REGISTRY, values)).Replace("Windows 10 Pro", "Windows 8.1 Pro"));
+			_environment["MONO_REGISTRY_PATH"] = registry;
+
+			string output = ProgramRun.Start("-p bluetooth_le -d " + ADDRESS, "", _environment);
+
+			Assert.Contains("[Info #120] Connected to [Tordefen DC]\n[Info #106] Dive CAN connection to dive computer.", output);
+		}
+
+		[Fact]
+		public void DiveCanWriteThenReadBack() {
+			_environment["MONO_REGISTRY_PATH"] = REGISTRY;
+
+			using (Process program = ProgramRun.Begin("-p bluetooth_le -d " + ADDRESS, _environment)) {
+				program.StandardInput.WriteLine("wdbi F190 414243");
+				Assert.Equal("[Info #511] WDBI returned successfully.", lineStartingWith(program, "[Info #511]"));
+				program.StandardInput.WriteLine("rdbi F190");
+				Assert.Equal("[Info #521] 414243", lineStartingWith(program, "[Info #521]"));
+				program.StandardInput.Close();
+				Assert.NotNull(lineStartingWith(program, "[INFO #99]"));
+			}
+		}
+
+		/// <summary>
+		/// Reads the program's output up to the line that starts so; null where it ends first.
+		/// </summary>
+		static string lineStartingWith(Process program, string start) {
+			var read = Task.Run(() => {
+				string line;
+				while ((line = program.StandardOutput.ReadLine()) != null && !line.StartsWith(start)) {
+				}
+				return line;
+			});
+			Assert.True(read.Wait(30000), "No line starting with " + start);
+			return read.Result;
 		}
 	}
 }

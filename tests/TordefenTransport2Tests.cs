@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using IxmeFen.SelviNor.connection;
-using IxmeFen.SelviNor.@event;
 using Xunit;
 
 namespace IxmeFen.Tests {
@@ -11,25 +9,6 @@ namespace IxmeFen.Tests {
 	/// TordefenTransport2's error branches, with the device's answers given by the test.
 	/// </summary>
 	public class TordefenTransport2Tests {
-		/// <summary>
-		/// A connection whose device answers only what the test hands it.
-		/// </summary>
-		class TestConnection : IDeviceConnection {
-			public int Disconnects;
-			public event EventHandler DeviceConnected;
-			public event EventHandler DeviceDisconnected;
-			public event EventHandler<DataReceivedEventArgs> DataReceived;
-			public event EventHandler<LinkStatusInfoEventArgs> LinkStatusInfo;
-			public event EventHandler<LinkStatusErrorEventArgs> LinkStatusError;
-			public event EventHandler<TransferProgressEventArgs> TransferProgress;
-			public int DeviceTransportProtocol { get { return TransportProtocol.TORDEFEN2; } }
-			public void Connect(string deviceid) { }
-			public void Disconnect() { Disconnects++; }
-			public void Send(byte[] data) { }
-			public void UnPair(string deviceid) { }
-			public void Answer(byte[] data) { DataReceived(this, new DataReceivedEventArgs(data)); }
-		}
-
 		static List<int> run(string command, params byte[][] answers) {
 			var connection = new TestConnection();
 			var transport = new TordefenTransport2 { deviceConnection = connection };
