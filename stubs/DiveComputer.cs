@@ -149,7 +149,7 @@ namespace StandIn {
 
 		public override bool CanSeek { get { return false; } }
 
-		public override bool CanWrite { get { return true; } }
+		public override bool CanWrite { get { return !_answers.IsAddingCompleted; } }
 
 		public override long Length { get { throw new NotSupportedException(); } }
 

@@ -164,10 +164,8 @@ namespace InTheHand.Net.Sockets {
 	/// <summary>
 	/// A Bluetooth RFCOMM client.
 	/// </summary>
-	public class BluetoothClient {
+	public class BluetoothClient : DeviceClient {
 		string _pin;
-
-		Stream _stream;
 
 		/// <exception cref="PlatformNotSupportedException">No radio</exception>
 		public BluetoothClient() {
@@ -177,7 +175,7 @@ namespace InTheHand.Net.Sockets {
 		}
 
 		public bool Connected {
-			get { return _stream != null; }
+			get { return _stream != null && _stream.CanWrite; }
 		}
 
 		public void SetPin(string pin) {
@@ -193,17 +191,6 @@ namespace InTheHand.Net.Sockets {
 				throw new SocketException((int)SocketError.TimedOut);
 			}
 			_stream = new DeviceStream(DiveComputer.InRange.Answer);
-		}
-
-		public Stream GetStream() {
-			return _stream;
-		}
-
-		public void Close() {
-			if (_stream != null) {
-				_stream.Close();
-				_stream = null;
-			}
 		}
 	}
 
@@ -225,9 +212,7 @@ namespace InTheHand.Net.Sockets {
 	/// An IrDA client. The stand-in dive computer's IrDA address is the low 32 bits of its
 	/// Bluetooth address, and it offers the IrCOMM service.
 	/// </summary>
-	public class IrDAClient {
-		Stream _stream;
-
+	public class IrDAClient : DeviceClient {
 		/// <exception cref="SocketException">No IrDA adapter</exception>
 		public IrDAClient() {
 			if (DiveComputer.InRange == null) {
@@ -245,6 +230,13 @@ namespace InTheHand.Net.Sockets {
 			}
 			_stream = new DeviceStream(DiveComputer.InRange.Answer);
 		}
+	}
+
+	/// <summary>
+	/// What both clients share: the stream of the link to the stand-in dive computer.
+	/// </summary>
+	public abstract class DeviceClient {
+		protected Stream _stream;
 
 		public Stream GetStream() {
 			return _stream;

@@ -89,6 +89,18 @@ namespace IxmeFen.SelviNor.connection {
 		}
 
 		/// <summary>
+		/// Reports the link up: the device's name and protocol, then DeviceConnected
+		/// </summary>
+		/// <param name="name">Device name</param>
+		/// <param name="protocol">TransportProtocol value</param>
+		protected void connected(string name, int protocol) {
+			OnConnectionInfo(new LinkStatusInfoEventArgs(string.Format(LinkStatusMessage.CONNECT_DETAILS, name)));
+			OnConnectionInfo(new LinkStatusInfoEventArgs(protocol == TransportProtocol.DIVECAN ? LinkStatusMessage.CONNECTED_DIVE_CAN : LinkStatusMessage.CONNECTED_TORDEFEN));
+			_deviceTransportProtocol = protocol;
+			OnDeviceConnected(EventArgs.Empty);
+		}
+
+		/// <summary>
 		/// Dispatch DeviceConnected event
 		/// </summary>
 		/// <param name="e">EventArgs</param>

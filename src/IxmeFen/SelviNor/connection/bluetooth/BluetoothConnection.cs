@@ -156,11 +156,8 @@ namespace IxmeFen.SelviNor.connection.bluetooth {
 			storage[PREVIOUS_DEVICE_KEY] = address.ToString();
 			storage.Save();
 
-			OnConnectionInfo(new LinkStatusInfoEventArgs(string.Format(LinkStatusMessage.CONNECT_DETAILS, new BluetoothDeviceInfo(address).DeviceName)));
-			OnConnectionInfo(new LinkStatusInfoEventArgs(LinkStatusMessage.CONNECTED_TORDEFEN));
-			_deviceTransportProtocol = TransportProtocol.TORDEFEN2;
 			startReading(_stream);
-			OnDeviceConnected(EventArgs.Empty);
+			connected(new BluetoothDeviceInfo(address).DeviceName, TransportProtocol.TORDEFEN2);
 		}
 
 		#endregion

@@ -60,11 +60,8 @@ namespace IxmeFen.SelviNor.connection.irda {
 					Disconnect();
 					return;
 				}
-				OnConnectionInfo(new LinkStatusInfoEventArgs(string.Format(LinkStatusMessage.CONNECT_DETAILS, devices[0].DeviceName)));
-				OnConnectionInfo(new LinkStatusInfoEventArgs(LinkStatusMessage.CONNECTED_TORDEFEN));
-				_deviceTransportProtocol = TransportProtocol.TORDEFEN1;
 				startReading(_stream);
-				OnDeviceConnected(EventArgs.Empty);
+				connected(devices[0].DeviceName, TransportProtocol.TORDEFEN1);
 			}) { IsBackground = true }.Start();
 		}
 

@@ -55,10 +55,7 @@ namespace IxmeFen.SelviNor.connection.windows10btle {
 		/// Notifications are on: the link is up.
 		/// </summary>
 		private void windows10BLE_OnSubscribe(object sender, OnSubscribeEventArgs e) {
-			OnConnectionInfo(new LinkStatusInfoEventArgs(string.Format(LinkStatusMessage.CONNECT_DETAILS, _windows10BLE.ResultCollection[0].Name)));
-			OnConnectionInfo(new LinkStatusInfoEventArgs(LinkStatusMessage.CONNECTED_DIVE_CAN));
-			_deviceTransportProtocol = TransportProtocol.DIVECAN;
-			OnDeviceConnected(EventArgs.Empty);
+			connected(_windows10BLE.ResultCollection[0].Name, TransportProtocol.DIVECAN);
 		}
 
 		/// <summary>

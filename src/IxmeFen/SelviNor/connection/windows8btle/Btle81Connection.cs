@@ -69,10 +69,7 @@ namespace IxmeFen.SelviNor.connection.windows8btle {
 				Disconnect();
 				return;
 			}
-			OnConnectionInfo(new LinkStatusInfoEventArgs(string.Format(LinkStatusMessage.CONNECT_DETAILS, device.Name)));
-			OnConnectionInfo(new LinkStatusInfoEventArgs(LinkStatusMessage.CONNECTED_DIVE_CAN));
-			_deviceTransportProtocol = TransportProtocol.DIVECAN;
-			OnDeviceConnected(EventArgs.Empty);
+			connected(device.Name, TransportProtocol.DIVECAN);
 		}
 
 		/// <summary>
