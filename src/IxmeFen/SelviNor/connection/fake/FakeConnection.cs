@@ -129,13 +129,12 @@ namespace IxmeFen.SelviNor.connection.fake {
 				case DeviceState.WaitingCommand: {
 						string command = Encoding.ASCII.GetString(data);
 						if (command == DOWNLOAD_LOG_MSG) {
-							byte[] log = new byte[LOG_FILE_SIZE];
-							for (int i = 0; i < LOG_FILE_SIZE; i++) {
-								log[i] = (byte)i;
-							}
+							// The log it holds: byte i is i modulo 256
 							for (int pos = 0; pos < LOG_FILE_SIZE; pos += CHUNK_SIZE) {
 								byte[] chunk = new byte[Math.Min(CHUNK_SIZE, LOG_FILE_SIZE - pos)];
-								Array.Copy(log, pos, chunk, 0, chunk.Length);
+								for (int i = 0; i < chunk.Length; i++) {
+									chunk[i] = (byte)(pos + i);
+								}
 								answer(chunk);
 							}
 						}
