@@ -156,9 +156,12 @@ namespace StandIn {
 		public override long Position { get { throw new NotSupportedException(); } set { throw new NotSupportedException(); } }
 
 		/// <summary>
-		/// Blocks until the device answers; 0 once the link is closed.
+		/// Blocks until the device answers; 0 once the link is closed, whatever it still holds.
 		/// </summary>
 		public override int Read(byte[] buffer, int offset, int count) {
+			if (_answers.IsAddingCompleted) {
+				return 0;
+			}
 			if (_position == _answer.Length) {
 				byte[] answer;
 				if (!_answers.TryTake(out answer, Timeout.Infinite)) {
