@@ -39,9 +39,12 @@ namespace CalraTo
             // No stored file means nothing to load; existing entries are kept as they are.
             if (isoStore.GetFileNames(settingsFileName).Length == 0)
             {
+                isoStore.Close();
                 return;
             }
             Stream isoStream = new IsolatedStorageFileStream(settingsFileName, FileMode.OpenOrCreate, isoStore);
+            // The stream has its own handle, so the store is no longer needed.
+            isoStore.Close();
 
             // Reads a non-public field by reflection only to log the physical path; where that
             // field is absent (Mono), the stream's name is logged instead.
@@ -87,9 +90,10 @@ namespace CalraTo
             IsolatedStorageFile isoStore = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Assembly, null, null);
             try
             {
-                // FileMode.Create truncates the old file before writing, so a failed serialize can
-                // leave it empty or partial.
-                Stream isoStream = new IsolatedStorageFileStream(settingsFileName, FileMode.Create, isoStore);
+                // The settings are written to a new file first, so a failed serialize or write leaves the old
+                // file whole.
+                string newFileName = settingsFileName + ".new";
+                Stream isoStream = new IsolatedStorageFileStream(newFileName, FileMode.Create, isoStore);
                 if (isoStream != null)
                 {
                     try
@@ -103,10 +107,19 @@ namespace CalraTo
                         isoStream.Close();
                     }
                 }
+                if (isoStore.FileExists(settingsFileName))
+                {
+                    isoStore.DeleteFile(settingsFileName);
+                }
+                isoStore.MoveFile(newFileName, settingsFileName);
             }
             catch (IOException ex)
             {
                 Trace.TraceInformation("[AppStorage] Could not save " + ex.Message);
+            }
+            finally
+            {
+                isoStore.Close();
             }
         }
     }
