@@ -232,6 +232,8 @@ namespace IxmeFen {
 			if (_receivedLogDataPos + data.Length > LOG_FILE_SIZE) {
 				OnConnectionError(new LinkStatusErrorEventArgs("255,Download from dive computer failed."));
 
+				_transferTimer.Stop();
+
 				_deviceConnection.Disconnect();
 				//Buffer overrun
 				return;
