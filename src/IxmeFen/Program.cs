@@ -286,11 +286,13 @@ namespace IxmeFen {
             // This relies on ProductName being present in the registry; if it is missing,
             // StartsWith throws.
             String name = (String)rk.GetValue("ProductName");
+            rk.Close();
             return name.StartsWith("Windows 10");
         }
         private static bool isWindows7() {
             RegistryKey rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion");
             String name = (String)rk.GetValue("ProductName");
+            rk.Close();
             return name.StartsWith("Windows 7");
         }
 
