@@ -90,8 +90,8 @@ namespace CalraTo
             IsolatedStorageFile isoStore = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Assembly, null, null);
             try
             {
-                // The settings are written to a new file first, so a failed serialize or write leaves the old
-                // file whole.
+                // The settings are written to a new file first, so a failed serialize or write
+                // leaves the old file whole.
                 string newFileName = settingsFileName + ".new";
                 Stream isoStream = new IsolatedStorageFileStream(newFileName, FileMode.Create, isoStore);
                 if (isoStream != null)
