@@ -152,7 +152,7 @@ namespace IxmeFen {
 		private void transferTimer_Elapsed(object sender, ElapsedEventArgs e) {
 			// The error is reported before disconnecting so that its status line is printed before
 			// the disconnect message, which ends the application.
-			OnConnectionError(new LinkStatusErrorEventArgs("275,Download from dive computer timed out."));
+			OnConnectionError(new LinkStatusErrorEventArgs(LinkStatusMessage.RECEIVE_TIMEOUT));
 
 			_transferTimer.Stop();
 
@@ -184,7 +184,7 @@ namespace IxmeFen {
 			// Data beyond the expected size aborts the download without saving any part of what
 			// was already received.
 			if (_receivedLogDataPos + data.Length > LOG_FILE_SIZE) {
-				OnConnectionError(new LinkStatusErrorEventArgs("255,Download from dive computer failed."));
+				OnConnectionError(new LinkStatusErrorEventArgs(LinkStatusMessage.RECEIVE_ERROR));
 
 				_transferTimer.Stop();
 
@@ -215,11 +215,11 @@ namespace IxmeFen {
 						Directory.CreateDirectory(Path.GetDirectoryName(_receiveLogFilePath));
 					}
                     File.WriteAllBytes(_receiveLogFilePath, _receivedLogData);
-					OnConnectionInfo(new LinkStatusInfoEventArgs("205,Download from dive computer complete."));
+					OnConnectionInfo(new LinkStatusInfoEventArgs(LinkStatusMessage.RECEIVE_COMPLETE));
 				}
 				catch (Exception ex) {
 					Trace.TraceInformation("[BluetoothConnection] Write log error: {0}", ex.Message);
-					OnConnectionError(new LinkStatusErrorEventArgs("265,Write download data to file failed."));
+					OnConnectionError(new LinkStatusErrorEventArgs(LinkStatusMessage.RECEIVE_FILE_WRITE_ERROR));
 				}
 
 				// The timer is stopped whether the write succeeds or fails, so a late tick cannot
@@ -251,7 +251,7 @@ namespace IxmeFen {
 				// finds them ready.
 				_transportState = TransportState.ReceivingLog;
 
-				OnConnectionInfo(new LinkStatusInfoEventArgs("200,Downloading from dive computer..."));
+				OnConnectionInfo(new LinkStatusInfoEventArgs(LinkStatusMessage.RECEIVING));
 
 				_receiveLogFilePath = filePath;
 

@@ -193,7 +193,7 @@ namespace IxmeFen {
 		/// The timer is only started for log download, so this message always refers to a download.
 		/// </summary>
 		private void transferTimer_Elapsed(object sender, ElapsedEventArgs e) {
-			OnConnectionError(new LinkStatusErrorEventArgs("275,Download from dive computer timed out."));
+			OnConnectionError(new LinkStatusErrorEventArgs(LinkStatusMessage.RECEIVE_TIMEOUT));
 
 			_transferTimer.Stop();
 
@@ -230,7 +230,7 @@ namespace IxmeFen {
 			// Data beyond the expected size aborts the download and nothing is written to the
 			// file.
 			if (_receivedLogDataPos + data.Length > LOG_FILE_SIZE) {
-				OnConnectionError(new LinkStatusErrorEventArgs("255,Download from dive computer failed."));
+				OnConnectionError(new LinkStatusErrorEventArgs(LinkStatusMessage.RECEIVE_ERROR));
 
 				_transferTimer.Stop();
 
@@ -259,11 +259,11 @@ namespace IxmeFen {
 						Directory.CreateDirectory(Path.GetDirectoryName(_receiveLogFilePath));
 					}
                     File.WriteAllBytes(_receiveLogFilePath, _receivedLogData);
-					OnConnectionInfo(new LinkStatusInfoEventArgs("205,Download from dive computer complete."));
+					OnConnectionInfo(new LinkStatusInfoEventArgs(LinkStatusMessage.RECEIVE_COMPLETE));
 				}
 				catch (Exception ex) {
 					Trace.TraceInformation("[TordefenTransport2] Write log error: {0}", ex.Message);
-					OnConnectionError(new LinkStatusErrorEventArgs("265,Write download data to file failed."));
+					OnConnectionError(new LinkStatusErrorEventArgs(LinkStatusMessage.RECEIVE_FILE_WRITE_ERROR));
 				}
 
 				_transferTimer.Stop();
@@ -313,7 +313,7 @@ namespace IxmeFen {
 								_deviceConnection.Send(new byte[4]);
 							}
 							else {
-								OnConnectionError(new LinkStatusErrorEventArgs("355,Send rejected by dive computer."));
+								OnConnectionError(new LinkStatusErrorEventArgs(LinkStatusMessage.SEND_BEGIN_ERROR));
 
 								_deviceConnection.Disconnect();
 							}
@@ -364,10 +364,10 @@ namespace IxmeFen {
 								// An error before any block was sent means the size itself was
 								// rejected.
 								if (_sendFirmwareState == SendFirmwareState.SentSize) {
-									OnConnectionError(new LinkStatusErrorEventArgs("360,Send data size rejected by dive computer."));
+									OnConnectionError(new LinkStatusErrorEventArgs(LinkStatusMessage.SEND_SIZE_ERROR));
 								}
 								else {
-									OnConnectionError(new LinkStatusErrorEventArgs("350,Send to dive computer failed."));
+									OnConnectionError(new LinkStatusErrorEventArgs(LinkStatusMessage.SEND_ERROR));
 								}
 
 								_deviceConnection.Disconnect();
@@ -384,14 +384,14 @@ namespace IxmeFen {
 							if (returnCode == RESULT_OK) {
 								if (crcCheck == RESULT_OK) {
 									//Send complete
-									OnConnectionInfo(new LinkStatusInfoEventArgs("310,Send to dive computer complete."));
+									OnConnectionInfo(new LinkStatusInfoEventArgs(LinkStatusMessage.SEND_COMPLETE));
 								}
 								else {
-									OnConnectionError(new LinkStatusErrorEventArgs("365,Send data failed CRC check."));
+									OnConnectionError(new LinkStatusErrorEventArgs(LinkStatusMessage.SEND_CRC_ERROR));
 								}
 							}
 							else {
-								OnConnectionError(new LinkStatusErrorEventArgs("350,Send to dive computer failed."));
+								OnConnectionError(new LinkStatusErrorEventArgs(LinkStatusMessage.SEND_ERROR));
 							}
 
 							_deviceConnection.Disconnect();
@@ -431,7 +431,7 @@ namespace IxmeFen {
 				_receivedLogData = new byte[LOG_FILE_SIZE];
 				_receivedLogDataPos = 0;
 
-				OnConnectionInfo(new LinkStatusInfoEventArgs("200,Downloading from dive computer..."));
+				OnConnectionInfo(new LinkStatusInfoEventArgs(LinkStatusMessage.RECEIVING));
 
 				sendMessage(DOWNLOAD_LOG_MSG);
 			}
@@ -463,13 +463,13 @@ namespace IxmeFen {
 					_sendFirmwareResult = new byte[2];
 					_sendFirmwareResultPos = 0;
 
-					OnConnectionInfo(new LinkStatusInfoEventArgs("305,Sending to dive computer..."));
+					OnConnectionInfo(new LinkStatusInfoEventArgs(LinkStatusMessage.SENDING));
 
 					// No timer is started here, so the upload has no timeout.
 					sendMessage(UPLOAD_FIRMWARE_MSG);
 				}
 				else {
-					OnConnectionError(new LinkStatusErrorEventArgs("350,Send to dive computer failed."));
+					OnConnectionError(new LinkStatusErrorEventArgs(LinkStatusMessage.SEND_ERROR));
 
 					_deviceConnection.Disconnect();
 				}
