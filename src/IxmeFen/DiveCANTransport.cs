@@ -98,9 +98,9 @@ namespace IxmeFen {
 		public event EventHandler<TransferProgressEventArgs> TransferProgress;
 
 		/// <summary>
-		/// Sets the device deviceConnection.
+		/// Sets the device connection.
 		/// </summary>
-		/// <value>The device deviceConnection.</value>
+		/// <value>The device connection.</value>
 		public IDeviceConnection deviceConnection {
 			set {
 				if (_deviceConnection != null) {

@@ -23,7 +23,7 @@ namespace IxmeFen {
         static MessageWnd Wnd;
 
 		/// <summary>
-		/// Device deviceConnection
+		/// Device connection
 		/// </summary>
 		static IDeviceConnection _deviceConnection;
 
@@ -313,10 +313,10 @@ namespace IxmeFen {
 			Console.WriteLine("[Error] Argument '{0}' not valid for option '{1}'", value, option);
 		}
 
-		#region Device deviceConnection event handlers
+		#region Device connection event handlers
 
 		/// <summary>
-		/// Device deviceConnection has disconnected
+		/// Device connection has disconnected
 		/// </summary>
 		/// <param name="sender">Sender object</param>
 		/// <param name="e">EventArgs</param>
@@ -329,7 +329,7 @@ namespace IxmeFen {
 		}
 
 		/// <summary>
-		/// Device deviceConnection has connected
+		/// Device connection has connected
 		/// </summary>
 		/// <param name="sender">Sender object</param>
 		/// <param name="e">EventArgs</param>
@@ -397,7 +397,7 @@ namespace IxmeFen {
 		}
 
 		/// <summary>
-		/// Device deviceConnection has status message
+		/// Device connection has status message
 		/// </summary>
 		/// <param name="sender">Sender object</param>
 		/// <param name="e">ConnectionStatusEventArgs</param>
@@ -407,7 +407,7 @@ namespace IxmeFen {
 		}
 
 		/// <summary>
-		/// Device deviceConnection has error
+		/// Device connection has error
 		/// </summary>
 		/// <param name="sender">Sender object</param>
 		/// <param name="e">LinkStatusErrorEventArgs</param>
@@ -417,7 +417,7 @@ namespace IxmeFen {
 		}
 
 		/// <summary>
-		/// Device deviceConnection has transfer message
+		/// Device connection has transfer message
 		/// </summary>
 		/// <param name="sender">Sender object</param>
 		/// <param name="e">TransferStatusEventArgs</param>

@@ -97,9 +97,9 @@ namespace IxmeFen {
 		}
 
 		/// <summary>
-		/// Sets the device deviceConnection.
+		/// Sets the device connection.
 		/// </summary>
-		/// <value>The device deviceConnection.</value>
+		/// <value>The device connection.</value>
 		public IDeviceConnection deviceConnection {
 			set {
 				// The handler is detached from the previous connection first so that one

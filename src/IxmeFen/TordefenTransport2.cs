@@ -141,9 +141,9 @@ namespace IxmeFen {
 		}
 
 		/// <summary>
-		/// Sets the device deviceConnection.
+		/// Sets the device connection.
 		/// </summary>
-		/// <value>The device deviceConnection.</value>
+		/// <value>The device connection.</value>
 		public IDeviceConnection deviceConnection {
 			set {
 				if (_deviceConnection != null) {
