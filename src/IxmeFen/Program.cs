@@ -113,7 +113,7 @@ namespace IxmeFen {
 			}
 
 			int argsLength = args.Length;
-			string deviceidFlag = string.Empty;
+			string deviceId = string.Empty;
 			bool unPairFlag = false;
 			// Options are processed in order; an option given twice keeps its last value, and
 			// unknown arguments are ignored.
@@ -190,7 +190,7 @@ namespace IxmeFen {
                             if (argsLength > index + 1) {
                                 index++;
 
-                                deviceidFlag = args[index];
+                                deviceId = args[index];
                             } else {
                                 argOptionError(DEVICE_ARG);
                             }
@@ -239,7 +239,7 @@ namespace IxmeFen {
 				Trace.TraceError("Caught Exception :" + ex.StackTrace);
 			}
 
-            Connect(unPairFlag, deviceidFlag);
+            Connect(unPairFlag, deviceId);
 
 			// A message loop is needed for the connection events to be raised; Application.Exit on
 			// disconnect ends it.
