@@ -60,12 +60,12 @@ namespace CalraTo
                     {
                         IFormatter formatter = new BinaryFormatter();
                         Hashtable obj = (Hashtable)formatter.Deserialize(isoStream);
-                        IDictionaryEnumerator mm = obj.GetEnumerator();
-                        while (mm.MoveNext())
+                        IDictionaryEnumerator enumerator = obj.GetEnumerator();
+                        while (enumerator.MoveNext())
                         {
                             // Loaded values overwrite matching keys but keys missing from the file
                             // stay, so ReLoad merges rather than replaces.
-                            this[mm.Key] = mm.Value;
+                            this[enumerator.Key] = enumerator.Value;
                         }
                     }
                     finally
