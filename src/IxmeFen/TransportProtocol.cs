@@ -1,7 +1,7 @@
 namespace IxmeFen
 {
     /// <summary>
-    /// Values for DeviceConnection.getHardwareProtocol()
+    /// Values for IDeviceConnection.DeviceTransportProtocol
     /// </summary>
     public static class TransportProtocol
     {
